@@ -148,7 +148,7 @@ namespace BELDERIA
   internal bool Active;
   bool hot, pressed;
 
-  internal ActionButton(string text, ButtonStyle kind, Symbol glyph = Symbol.None)
+  internal ActionButton(string text, ButtonStyle kind = ButtonStyle.Outline, Symbol glyph = Symbol.None)
   {
    Text = text;
    Kind = kind;
@@ -172,18 +172,18 @@ namespace BELDERIA
    g.SmoothingMode = SmoothingMode.AntiAlias;
    Color host = Parent == null ? M.Canvas : Parent.BackColor;
    g.Clear(host);
-   // Primary uses the accent fill, an active tab the selected colour, Tonal a raised colour, and
+   // Filled uses the accent fill, an active tab the selected colour, Tonal a raised colour, and
    // the rest the parent colour, so they look flat.
-   Color fill = Kind == ButtonStyle.Primary ? M.Mint
+   Color fill = Kind == ButtonStyle.Filled ? M.Mint
     : Active ? M.Selected : Kind == ButtonStyle.Tonal ? M.Higher : host;
-   Color ink = Kind == ButtonStyle.Primary ? M.OnMint
+   Color ink = Kind == ButtonStyle.Filled ? M.OnMint
     : Active || Kind == ButtonStyle.Plain ? M.Mint : M.Ink;
    // Disabled uses faint tints of the parent colour. Otherwise hover moves the fill 9% toward the
    // ink and pressing moves it 16%.
    if (!Enabled) { fill = M.Tint(host, M.Soft, .1); ink = M.Tint(host, M.Soft, .6); }
    else if (hot || pressed) fill = M.Tint(fill, ink, pressed ? .16 : .09);
    Color? border = Kind == ButtonStyle.Outline ? (Color?)M.Line : null;
-   if (Focused && ShowFocusCues) border = Kind == ButtonStyle.Primary ? M.OnMint : M.Mint;
+   if (Focused && ShowFocusCues) border = Kind == ButtonStyle.Filled ? M.OnMint : M.Mint;
    var bounds = new RectangleF(1, 1, Width - 2, Height - 2);
    M.Round(g, bounds, Height / 2f, fill, border, Focused && ShowFocusCues ? 2 : 1);
    if (Glyph == Symbol.None) {
