@@ -59,8 +59,9 @@ namespace BELDERIA
             disable=new ActionButton("Отключить");save=new ActionButton("Включить",ButtonStyle.Filled);Actions.Controls.AddRange(new Control[]{disable,save});
             presets.SelectedIndexChanged+=(s,e)=>ChoosePreset();widthBox.TextChanged+=(s,e)=>EditDimensions();heightBox.TextChanged+=(s,e)=>EditDimensions();
             // Setting SelectedIndex to 0 runs ChoosePreset, which fills both boxes with the first
-            // preset. busy stays true until InitializeAsync finishes.
-            disable.Click+=async(s,e)=>await ApplyAsync(false);save.Click+=async(s,e)=>await ApplyAsync(true);SetupTest();busy=true;notice="Читаем настройки…";presets.SelectedIndex=0;RefreshView();
+            // preset and clears the notice, so the reading notice is set after it. busy stays true
+            // until InitializeAsync finishes.
+            disable.Click+=async(s,e)=>await ApplyAsync(false);save.Click+=async(s,e)=>await ApplyAsync(true);SetupTest();busy=true;presets.SelectedIndex=0;notice="Читаем настройки…";RefreshView();
         }
         internal async System.Threading.Tasks.Task InitializeAsync()
         {

@@ -17,7 +17,6 @@ namespace BELDERIA.Tests
             Ui.Reset("watcher\t1280x720 3", "action\tУстановка наблюдателя", "timestamp\t1700000000", "requested\t1280 × 720", "result\tГотово");
             using (var form = Ui.Open())
             {
-                Ui.WaitFor(() => Ui.Find<ActionButton>(form, "Диагностика").Enabled);
                 Ui.Find<ActionButton>(form, "Диагностика").PerformClick();
                 var page = Ui.Find<DiagnosticsPage>(form);
                 var feedback = Ui.Find<Label>(page.Actions);

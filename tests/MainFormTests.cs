@@ -14,7 +14,6 @@ namespace BELDERIA.Tests
             {
                 var servers = Ui.Find<ServerPage>(form);
                 var display = Ui.Find<ResolutionPage>(form);
-                Ui.WaitFor(() => Ui.Find<ActionButton>(form, "Разрешение").Enabled);
                 Assert.True(servers.Visible && servers.Actions.Visible);
                 Assert.False(display.Visible || display.Actions.Visible);
                 Ui.Find<ActionButton>(form, "Разрешение").PerformClick();

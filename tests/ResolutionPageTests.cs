@@ -5,10 +5,8 @@ namespace BELDERIA.Tests
 {
     public class ResolutionPageTests
     {
-        // Opens the window on the resolution page once its first read has finished.
         static ResolutionPage Open(Form form)
         {
-            Ui.WaitFor(() => Ui.Find<ActionButton>(form, "Разрешение").Enabled);
             Ui.Find<ActionButton>(form, "Разрешение").PerformClick();
             return Ui.Find<ResolutionPage>(form);
         }

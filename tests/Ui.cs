@@ -27,6 +27,8 @@ namespace BELDERIA.Tests
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             var form = new MainForm();
             form.Show();
+            // The resolution page reads the switcher state first, with "…" in its footer until then.
+            WaitFor(() => !Find<Label>(Find<ResolutionPage>(form).Actions).Text.EndsWith("…", StringComparison.Ordinal));
             return form;
         }
 
