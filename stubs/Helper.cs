@@ -36,27 +36,27 @@ static class Helper
             case "status":
                 Expect(args, 1);
                 Locked(state => { string[] watcher = Watcher(state);
-                    Console.WriteLine(watcher == null ? "off -" : (int.Parse(watcher[1]) < Version ? "upgrade " : "ready ") + watcher[0]); });
+                    Console.WriteLine(watcher == null ? "off -" : (Outdated(watcher) ? "upgrade " : "ready ") + watcher[0]); });
                 break;
             case "display":
                 Expect(args, 3); string mode = Size(args[1], args[2]);
-                Locked(state => Console.WriteLine((state["modes"][0].Split(' ').Contains(mode) ? "1 " : "0 ") + state["hz"][0]));
+                Locked(state => Console.WriteLine((HasMode(state, mode) ? "1 " : "0 ") + state["hz"][0]));
                 break;
             case "upgrade":
                 Expect(args, 1);
                 Locked(state => { string[] watcher = Watcher(state);
                     if (watcher == null) throw new InvalidOperationException("Наблюдатель не установлен.");
-                    state["watcher"] = new List<string> { watcher[0] + " " + Version };
+                    Set(state, "watcher", watcher[0] + " " + Version);
                     Record(state, "Обновление наблюдателя", watcher[0], "Готово"); });
                 break;
             case "install":
                 Expect(args, 3); string size = Size(args[1], args[2]);
-                Locked(state => { state["watcher"] = new List<string> { size + " " + Version };
+                Locked(state => { Set(state, "watcher", size + " " + Version);
                     Record(state, "Установка наблюдателя", size, "Готово"); });
                 break;
             case "uninstall":
                 Expect(args, 1);
-                Locked(state => { state["watcher"] = new List<string>(); Record(state, "Удаление наблюдателя", "—", "Готово"); });
+                Locked(state => { Set(state, "watcher", null); Record(state, "Удаление наблюдателя", "—", "Готово"); });
                 break;
             case "preview":
                 Preview(args);
@@ -65,7 +65,7 @@ static class Helper
                 Expect(args, 2);
                 Locked(state => { if (Get(state, "preview").Split(' ')[0] != args[1])
                         throw new InvalidOperationException("Проверка с таким номером не идёт.");
-                    state["end"] = new List<string> { args[1] }; });
+                    Set(state, "end", args[1]); });
                 break;
             case "diagnostics":
                 Expect(args, 1);
@@ -100,11 +100,11 @@ static class Helper
         Expect(args, 4); string mode = Size(args[1], args[2]), token = args[3], previous = null;
         Locked(state => {
             if (Get(state, "preview") != "") throw new InvalidOperationException("Уже идёт проверка другого режима.");
-            if (!state["modes"][0].Split(' ').Contains(mode))
+            if (!HasMode(state, mode))
                 throw new InvalidOperationException("Видеорежим " + mode.Replace("x", " × ") + " не поддерживается дисплеем.");
             previous = state["current"][0];
-            state["preview"] = new List<string> { token + " " + previous };
-            state["current"] = new List<string> { mode };
+            Set(state, "preview", token + " " + previous);
+            Set(state, "current", mode);
             Record(state, "Проверка режима", mode, "Режим включён на 15 с");
         });
         Console.WriteLine("STARTED");
@@ -117,9 +117,9 @@ static class Helper
             Locked(state => ended = Get(state, "end") == token);
         }
         Locked(state => {
-            state["current"] = new List<string> { previous };
-            state["preview"] = new List<string>();
-            state["end"] = new List<string>();
+            Set(state, "current", previous);
+            Set(state, "preview", null);
+            Set(state, "end", null);
             Record(state, "Проверка режима", mode, ended ? "Возвращён досрочно" : "Возвращён через 15 с");
         });
     }
@@ -144,7 +144,7 @@ static class Helper
     {
         string[] watcher = Watcher(state);
         Console.WriteLine("clients\t" + Process.GetProcessesByName(state["client"][0]).Length);
-        Console.WriteLine("watcher\t" + (watcher == null ? "не установлен" : "версия " + watcher[1] + (int.Parse(watcher[1]) < Version ? ", устарел" : "")));
+        Console.WriteLine("watcher\t" + (watcher == null ? "не установлен" : "версия " + watcher[1] + (Outdated(watcher) ? ", устарел" : "")));
         Console.WriteLine("current\t" + state["current"][0].Replace("x", " × ") + ", " + state["hz"][0] + " Гц");
         Console.WriteLine("configured\t" + (watcher == null ? "—" : watcher[0].Replace("x", " × ")));
         foreach (string key in new[] { "action", "timestamp", "requested", "result" })
@@ -153,10 +153,10 @@ static class Helper
 
     static void Record(Dictionary<string, List<string>> state, string action, string requested, string result)
     {
-        state["action"] = new List<string> { action };
-        state["timestamp"] = new List<string> { DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString() };
-        state["requested"] = new List<string> { requested.Replace("x", " × ") };
-        state["result"] = new List<string> { result };
+        Set(state, "action", action);
+        Set(state, "timestamp", DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString());
+        Set(state, "requested", requested.Replace("x", " × "));
+        Set(state, "result", result);
     }
 
     static void Expect(string[] args, int count)
@@ -177,6 +177,16 @@ static class Helper
     {
         string value = Get(state, "watcher");
         return value == "" ? null : value.Split(' ');
+    }
+
+    static bool Outdated(string[] watcher) { return int.Parse(watcher[1]) < Version; }
+
+    static bool HasMode(Dictionary<string, List<string>> state, string mode) { return state["modes"][0].Split(' ').Contains(mode); }
+
+    // Stores one value under key, or none when value is null.
+    static void Set(Dictionary<string, List<string>> state, string key, string value)
+    {
+        state[key] = value == null ? new List<string>() : new List<string> { value };
     }
 
     static string Get(Dictionary<string, List<string>> state, string key)
