@@ -229,8 +229,12 @@ static class Helper
                     state[key].Add(line.Substring(tab + 1));
                 }
             }
+            Func<string> text = () => string.Join("\n", state.SelectMany(pair => pair.Value.Select(value => pair.Key + "\t" + value)));
+            string before = text();
             step(state);
-            File.WriteAllLines(StatePath, state.SelectMany(pair => pair.Value.Select(value => pair.Key + "\t" + value)));
+            // Only a step that changed the state writes it, so a read never puts back a file that
+            // was replaced meanwhile.
+            if (text() != before) File.WriteAllText(StatePath, text() + "\n");
         }
         finally { handle.Dispose(); File.Delete(LockPath); }
     }
