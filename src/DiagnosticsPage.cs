@@ -45,7 +45,7 @@ namespace BELDERIA
 
   SurfacePanel Card(string title)
   {
-   var card = new SurfacePanel { BackColor = M.Surface };
+   var card = new SurfacePanel { BackColor = Theme.Surface };
    card.Controls.Add(MainForm.Label(title, 14, true));
    Controls.Add(card);
    return card;
@@ -129,16 +129,16 @@ namespace BELDERIA
   /// </summary>
   static void LayoutCard(SurfacePanel card, int width, bool stacked)
   {
-   M.Place(card.Controls[0], 18, 12, width - 36, 32);
+   Theme.Place(card.Controls[0], 18, 12, width - 36, 32);
    for (int i = 1; i < card.Controls.Count; i += 2) {
     int row = (i - 1) / 2;
     if (stacked) {
-     M.Place(card.Controls[i], 18, 54 + row * 64, width - 36, 20);
-     M.Place(card.Controls[i + 1], 18, 75 + row * 64, width - 36, 32);
+     Theme.Place(card.Controls[i], 18, 54 + row * 64, width - 36, 20);
+     Theme.Place(card.Controls[i + 1], 18, 75 + row * 64, width - 36, 32);
     } else {
      int y = 52 + row * 48;
-     M.Place(card.Controls[i], 18, y, 105, 40);
-     M.Place(card.Controls[i + 1], 126, y, width - 146, 40);
+     Theme.Place(card.Controls[i], 18, y, 105, 40);
+     Theme.Place(card.Controls[i + 1], 126, y, width - 146, 40);
     }
    }
   }
@@ -152,21 +152,21 @@ namespace BELDERIA
    bool stacked = width < 710;
    int gap = 12, cardWidth = stacked ? inner : (inner - gap) / 2;
    int top = 105, firstHeight = stacked ? 141 + 12 : 185;
-   M.Place(session, 28, top, cardWidth, firstHeight);
-   M.Place(screen, stacked ? 28 : 28 + cardWidth + gap, stacked ? top + firstHeight + gap : top,
+   Theme.Place(session, 28, top, cardWidth, firstHeight);
+   Theme.Place(screen, stacked ? 28 : 28 + cardWidth + gap, stacked ? top + firstHeight + gap : top,
     cardWidth, firstHeight);
    LayoutCard(session, cardWidth, !stacked);
    LayoutCard(screen, cardWidth, !stacked);
    int y = top + (firstHeight + gap) * (stacked ? 2 : 1);
-   M.Place(operation, 28, y, inner, 208);
+   Theme.Place(operation, 28, y, inner, 208);
    LayoutCard(operation, inner, false);
    return y + 230;
   }
 
   internal override void ArrangeActions(int width)
   {
-   M.Place(Feedback, 28, 8, width - 224, 60);
-   M.Place(refresh, width - 167, 16, 139, 44);
+   Theme.Place(Feedback, 28, 8, width - 224, 60);
+   Theme.Place(refresh, width - 167, 16, 139, 44);
   }
 
   protected override void Dispose(bool disposing)

@@ -22,8 +22,8 @@ namespace BELDERIA
         /// is then painted in the line color.
         /// </summary>
         HashSet<string> active;
-        readonly Font small = M.Font(9.5f);
-        readonly Font title = M.Font(16f, true);
+        readonly Font small = Theme.Font(9.5f);
+        readonly Font title = Theme.Font(16f, true);
         string headline = "Читаем правила…", count = "";
         internal FirewallSummary()
         {
@@ -53,26 +53,26 @@ namespace BELDERIA
         protected override void OnPaint(PaintEventArgs e)
         {
             Graphics graphics = e.Graphics;
-            graphics.Clear(M.Canvas);
+            graphics.Clear(Theme.Canvas);
             graphics.SmoothingMode = SmoothingMode.AntiAlias;
             Color mint = Color.FromArgb(32, 54, 44);
-            M.Round(graphics, ClientRectangle, F(20), mint, null, 1);
-            M.Round(graphics, new RectangleF(F(20), (Height - F(50)) / 2, F(50), F(50)), F(16), M.Selected, null, 1);
-            M.DrawIcon(graphics, Symbol.Shield, new RectangleF(F(32), (Height - F(26)) / 2, F(26), F(26)), M.Mint);
+            Theme.Round(graphics, ClientRectangle, F(20), mint, null, 1);
+            Theme.Round(graphics, new RectangleF(F(20), (Height - F(50)) / 2, F(50), F(50)), F(16), Theme.Selected, null, 1);
+            Theme.DrawIcon(graphics, Symbol.Shield, new RectangleF(F(32), (Height - F(26)) / 2, F(26), F(26)), Theme.Mint);
             int left = F(85);
             // Below the threshold the card uses three stacked text rows and draws no bar, so width
             // only matters in the wide layout.
             int width = Width < F(580) ? F(138) : F(180);
             if (Width < F(580))
             {
-                M.Text(graphics, "Брандмауэр Windows", small, M.Soft, new Rectangle(left, F(9), Width - left - F(16), F(23)));
-                M.Text(graphics, headline, title, M.Ink, new Rectangle(left, F(31), Width - left - F(16), F(32)));
-                M.Text(graphics, this.count, small, M.Soft, new Rectangle(left, F(63), Width - left - F(16), F(23)));
+                Theme.Text(graphics, "Брандмауэр Windows", small, Theme.Soft, new Rectangle(left, F(9), Width - left - F(16), F(23)));
+                Theme.Text(graphics, headline, title, Theme.Ink, new Rectangle(left, F(31), Width - left - F(16), F(32)));
+                Theme.Text(graphics, this.count, small, Theme.Soft, new Rectangle(left, F(63), Width - left - F(16), F(23)));
                 return;
             }
             int textWidth = Width - left - width - F(30);
-            M.Text(graphics, "Брандмауэр Windows", small, M.Soft, new Rectangle(left, F(18), textWidth, F(23)));
-            M.Text(graphics, headline, title, M.Ink, new Rectangle(left, F(41), textWidth, F(33)));
+            Theme.Text(graphics, "Брандмауэр Windows", small, Theme.Soft, new Rectangle(left, F(18), textWidth, F(23)));
+            Theme.Text(graphics, headline, title, Theme.Ink, new Rectangle(left, F(41), textWidth, F(33)));
             int barLeft = Width - width - F(22);
             int groups = ServerCatalog.Names.Length;
             // Each group gets an equal slice of the bar width and is drawn F(3) narrower to leave
@@ -82,10 +82,10 @@ namespace BELDERIA
             {
                 // Blocked groups use the warning color, unblocked ones mint, and all of them use
                 // the line color while the state is unknown.
-                Color color = active == null ? M.Line : active.Contains(ServerCatalog.Names[i]) ? M.Warn : M.Mint;
-                M.Round(graphics, new RectangleF(barLeft + i * bar, F(32), bar - F(3), F(11)), F(3), color, null, 1);
+                Color color = active == null ? Theme.Line : active.Contains(ServerCatalog.Names[i]) ? Theme.Warn : Theme.Mint;
+                Theme.Round(graphics, new RectangleF(barLeft + i * bar, F(32), bar - F(3), F(11)), F(3), color, null, 1);
             }
-            M.Text(graphics, this.count, small, M.Soft, new Rectangle(barLeft - F(8), F(47), width + F(8), F(23)), TextFormatFlags.Right);
+            Theme.Text(graphics, this.count, small, Theme.Soft, new Rectangle(barLeft - F(8), F(47), width + F(8), F(23)), TextFormatFlags.Right);
         }
 
         protected override void Dispose(bool disposing)
@@ -96,10 +96,10 @@ namespace BELDERIA
         }
 
         /// <summary>
-        /// Passes each layout length through M.Px with this control, so every coordinate in OnPaint
-        /// goes through the same conversion.
+        /// Passes each layout length through Theme.Px with this control, so every coordinate in
+        /// OnPaint goes through the same conversion.
         /// </summary>
-        int F(int n) { return M.Px(this, n); }
+        int F(int n) { return Theme.Px(this, n); }
     }
 
     internal sealed class ProfileRenderer : ToolStripProfessionalRenderer
@@ -114,13 +114,13 @@ namespace BELDERIA
         /// </summary>
         sealed class ProfileColors : ProfessionalColorTable
         {
-            public override Color MenuItemSelected { get { return M.Selected; } }
-            public override Color MenuItemBorder { get { return M.Selected; } }
-            public override Color MenuBorder { get { return M.Line; } }
-            public override Color ToolStripDropDownBackground { get { return M.Surface; } }
-            public override Color ImageMarginGradientBegin { get { return M.Surface; } }
-            public override Color ImageMarginGradientMiddle { get { return M.Surface; } }
-            public override Color ImageMarginGradientEnd { get { return M.Surface; } }
+            public override Color MenuItemSelected { get { return Theme.Selected; } }
+            public override Color MenuItemBorder { get { return Theme.Selected; } }
+            public override Color MenuBorder { get { return Theme.Line; } }
+            public override Color ToolStripDropDownBackground { get { return Theme.Surface; } }
+            public override Color ImageMarginGradientBegin { get { return Theme.Surface; } }
+            public override Color ImageMarginGradientMiddle { get { return Theme.Surface; } }
+            public override Color ImageMarginGradientEnd { get { return Theme.Surface; } }
         }
     }
 
@@ -139,8 +139,8 @@ namespace BELDERIA
             FormBorderStyle = FormBorderStyle.FixedDialog;
             MaximizeBox = MinimizeBox = false;
             ShowInTaskbar = false;
-            BackColor = M.Canvas;
-            ForeColor = M.Ink;
+            BackColor = Theme.Canvas;
+            ForeColor = Theme.Ink;
             // The bounds below are written for 96 DPI, and Dpi auto-scaling resizes them at other
             // settings.
             AutoScaleDimensions = new SizeF(96, 96);
@@ -148,7 +148,7 @@ namespace BELDERIA
             ClientSize = new Size(420, 232);
             Label heading = MainForm.Label("Название профиля", 14, true);
             heading.SetBounds(22, 16, 375, 32);
-            nameBox = new TextBox { MaxLength = 64, Font = M.Font(12), BackColor = M.Higher, ForeColor = M.Ink, BorderStyle = BorderStyle.FixedSingle, AccessibleName = "Название профиля" };
+            nameBox = new TextBox { MaxLength = 64, Font = Theme.Font(12), BackColor = Theme.Higher, ForeColor = Theme.Ink, BorderStyle = BorderStyle.FixedSingle, AccessibleName = "Название профиля" };
             nameBox.SetBounds(24, 62, 372, 31);
             Label description = MainForm.Label(summary, 10, false, true);
             description.SetBounds(24, 99, 372, 62);

@@ -76,7 +76,7 @@ namespace BELDERIA
  internal sealed class MainForm : Form
  {
   /// <summary>
-  /// Device pixels per 96-DPI unit, read once from the form's DPI; 144 DPI gives 1.5. M.Px
+  /// Device pixels per 96-DPI unit, read once from the form's DPI; 144 DPI gives 1.5. Theme.Px
   /// multiplies every layout number by it.
   /// </summary>
   internal readonly float ScaleFactor;
@@ -100,19 +100,19 @@ namespace BELDERIA
    using (var probe = CreateGraphics()) { ScaleFactor = probe.DpiX / 96f; }
    Text = "BELDERIA — Утилиты Stalzone";
    StartPosition = FormStartPosition.CenterScreen;
-   BackColor = M.Canvas;
-   Font = M.Font(10, false);
-   ForeColor = M.Ink;
+   BackColor = Theme.Canvas;
+   Font = Theme.Font(10, false);
+   ForeColor = Theme.Ink;
    try { Icon = Icon.ExtractAssociatedIcon(Application.ExecutablePath); } catch (ArgumentException) { }
    var work = Screen.FromControl(this).WorkingArea;
    // Scaled sizes are clipped to the screen's working area so the window fits on small displays.
    MinimumSize = new Size(Math.Min((int)(570 * ScaleFactor), work.Width), Math.Min((int)(480 * ScaleFactor), work.Height));
    ClientSize = new Size(Math.Min((int)(884 * ScaleFactor), work.Width - 20), Math.Min((int)(713 * ScaleFactor), work.Height - 55));
-   bar = new Panel { BackColor = M.Bar };
-   viewport = new Panel { AutoScroll = true, BackColor = M.Canvas, TabIndex = 1 };
-   footer = new Panel { BackColor = M.Bar, TabIndex = 2 };
-   topLine = new Panel { BackColor = M.Higher };
-   bottomLine = new Panel { BackColor = M.Higher };
+   bar = new Panel { BackColor = Theme.Bar };
+   viewport = new Panel { AutoScroll = true, BackColor = Theme.Canvas, TabIndex = 1 };
+   footer = new Panel { BackColor = Theme.Bar, TabIndex = 2 };
+   topLine = new Panel { BackColor = Theme.Higher };
+   bottomLine = new Panel { BackColor = Theme.Higher };
    Controls.AddRange(new Control[] { bar, viewport, footer, topLine, bottomLine });
    logo = new PictureBox { SizeMode = PictureBoxSizeMode.Zoom, TabStop = false };
    if (Icon != null) logo.Image = Icon.ToBitmap();
@@ -147,7 +147,7 @@ namespace BELDERIA
   internal static Label Label(string value, float size, bool bold = false, bool muted = false)
   {
    return new Label {
-    Text = value, Font = M.Font(size, bold), ForeColor = muted ? M.Soft : M.Ink,
+    Text = value, Font = Theme.Font(size, bold), ForeColor = muted ? Theme.Soft : Theme.Ink,
     BackColor = Color.Transparent, AutoEllipsis = true,
     TextAlign = ContentAlignment.MiddleLeft, UseMnemonic = false
    };
@@ -195,20 +195,20 @@ namespace BELDERIA
    try {
     int width = (int)(ClientSize.Width / ScaleFactor), height = (int)(ClientSize.Height / ScaleFactor);
     int topHeight = 64, bottomHeight = 76;
-    M.Place(bar, 0, 0, width + 1, topHeight);
-    M.Place(topLine, 0, topHeight - 1, width + 1, 1);
-    M.Place(footer, 0, height - bottomHeight, width + 1, bottomHeight + 1);
-    M.Place(bottomLine, 0, height - bottomHeight, width + 1, 1);
-    M.Place(viewport, 0, topHeight, width, Math.Max(1, height - topHeight - bottomHeight));
+    Theme.Place(bar, 0, 0, width + 1, topHeight);
+    Theme.Place(topLine, 0, topHeight - 1, width + 1, 1);
+    Theme.Place(footer, 0, height - bottomHeight, width + 1, bottomHeight + 1);
+    Theme.Place(bottomLine, 0, height - bottomHeight, width + 1, 1);
+    Theme.Place(viewport, 0, topHeight, width, Math.Max(1, height - topHeight - bottomHeight));
     // The side margin grows only past 1000 units: width 1200 gives 100, and anything at or below
     // 1048 gives 24. The tabs are right-aligned against it.
     int side = Math.Max(24, (width - 1000) / 2);
-    M.Place(logo, side, 14, 36, 36);
+    Theme.Place(logo, side, 14, 36, 36);
     brand.Visible = width >= 640;
-    M.Place(brand, side + 48, 9, 100, 45);
-    M.Place(serversTab, width - side - 414, 11, 120, 42);
-    M.Place(displayTab, width - side - 291, 11, 143, 42);
-    M.Place(diagnosticsTab, width - side - 145, 11, 145, 42);
+    Theme.Place(brand, side + 48, 9, 100, 45);
+    Theme.Place(serversTab, width - side - 414, 11, 120, 42);
+    Theme.Place(displayTab, width - side - 291, 11, 143, 42);
+    Theme.Place(diagnosticsTab, width - side - 145, 11, 145, 42);
     SettingsPage page = activePage;
     int availableWidth = width, maxWidth = Math.Min(1048, availableWidth);
     int bodyHeight = page.ArrangeBody(maxWidth);
@@ -217,13 +217,13 @@ namespace BELDERIA
      maxWidth = Math.Min(1048, availableWidth);
      bodyHeight = page.ArrangeBody(maxWidth);
     }
-    int left = M.Px(this, Math.Max(0, (availableWidth - maxWidth) / 2));
+    int left = Theme.Px(this, Math.Max(0, (availableWidth - maxWidth) / 2));
     // AutoScrollPosition.Y is zero or negative, so placing the page there keeps its current scroll
     // offset.
-    page.SetBounds(left, viewport.AutoScrollPosition.Y, M.Px(this, maxWidth),
-     M.Px(this, bodyHeight));
-    viewport.AutoScrollMinSize = new Size(0, M.Px(this, bodyHeight));
-    M.Place(page.Actions, Math.Max(0, (width - Math.Min(width, 1048)) / 2), 0, Math.Min(width, 1048), bottomHeight);
+    page.SetBounds(left, viewport.AutoScrollPosition.Y, Theme.Px(this, maxWidth),
+     Theme.Px(this, bodyHeight));
+    viewport.AutoScrollMinSize = new Size(0, Theme.Px(this, bodyHeight));
+    Theme.Place(page.Actions, Math.Max(0, (width - Math.Min(width, 1048)) / 2), 0, Math.Min(width, 1048), bottomHeight);
     page.ArrangeActions(Math.Min(width, 1048));
    } finally { layingOut = false; }
   }
@@ -243,12 +243,12 @@ namespace BELDERIA
  {
   protected readonly MainForm Host;
   protected readonly Label Title, Intro, Feedback;
-  internal readonly Panel Actions = new Panel { BackColor = M.Bar };
+  internal readonly Panel Actions = new Panel { BackColor = Theme.Bar };
 
   protected SettingsPage(MainForm host, string title, string intro)
   {
    Host = host;
-   BackColor = M.Canvas;
+   BackColor = Theme.Canvas;
    DoubleBuffered = true;
    Title = MainForm.Label(title, 24, true);
    Intro = MainForm.Label(intro, 10.5f, false, true);
@@ -262,8 +262,8 @@ namespace BELDERIA
 
   protected void LayoutHeading(int width)
   {
-   M.Place(Title, 28, 17, width - 56, 46);
-   M.Place(Intro, 29, 65, width - 58, 24);
+   Theme.Place(Title, 28, 17, width - 56, 46);
+   Theme.Place(Intro, 29, 65, width - 58, 24);
   }
  }
 }

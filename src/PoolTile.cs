@@ -15,7 +15,7 @@ namespace BELDERIA
         internal readonly string Pool;
         private readonly string detail;
         private bool hot;
-        private readonly Font small = M.Font(9F);
+        private readonly Font small = Theme.Font(9F);
 
         internal PoolTile(string name)
         {
@@ -25,7 +25,7 @@ namespace BELDERIA
             // every other count takes a third. For example, a count of 7 gives "7 IP-адресов".
             detail = count + (count == 1 ? " IP-адрес" : (count <= 4 ? " IP-адреса" : " IP-адресов"));
             Text = name; AccessibleName = name + ", " + detail;
-            Font = M.Font(12F, true); Cursor = Cursors.Hand; AutoSize = false;
+            Font = Theme.Font(12F, true); Cursor = Cursors.Hand; AutoSize = false;
             // With UserPaint set, OnPaint draws the whole tile. ResizeRedraw makes the tile
             // repaint after any size change.
             SetStyle(ControlStyles.UserPaint | ControlStyles.ResizeRedraw | ControlStyles.OptimizedDoubleBuffer, true);
@@ -42,23 +42,23 @@ namespace BELDERIA
             // Clearing to the parent's colour keeps the area outside the rounded rectangle
             // matching the background. This step needs Parent to be set.
             Graphics g = e.Graphics; g.Clear(Parent.BackColor); g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
-            int pad = M.Px(this, 15), boxSize = M.Px(this, 19);
-            // Hover only tints an enabled tile, blending its fill toward M.Ink by 0.07.
-            Color fill = Checked ? M.Selected : M.Surface; if (hot && Enabled) fill = M.Tint(fill, M.Ink, 0.07);
-            Color? border = Checked ? M.Tint(M.Selected, M.Mint, 0.55) : default(Color?);
+            int pad = Theme.Px(this, 15), boxSize = Theme.Px(this, 19);
+            // Hover only tints an enabled tile, blending its fill toward Theme.Ink by 0.07.
+            Color fill = Checked ? Theme.Selected : Theme.Surface; if (hot && Enabled) fill = Theme.Tint(fill, Theme.Ink, 0.07);
+            Color? border = Checked ? Theme.Tint(Theme.Selected, Theme.Mint, 0.55) : default(Color?);
             // A visible focus cue replaces the selection border and is drawn 2 wide instead of 1.
-            if (Focused && ShowFocusCues) border = M.Mint;
-            M.Round(g, new RectangleF(1, 1, Width - 2, Height - 2), M.Px(this, 13), fill, border, Focused && ShowFocusCues ? 2 : 1);
-            Color label = Enabled ? M.Ink : M.Soft;
+            if (Focused && ShowFocusCues) border = Theme.Mint;
+            Theme.Round(g, new RectangleF(1, 1, Width - 2, Height - 2), Theme.Px(this, 13), fill, border, Focused && ShowFocusCues ? 2 : 1);
+            Color label = Enabled ? Theme.Ink : Theme.Soft;
             // The text width leaves padding on both sides, the check box and a 4-pixel gap. The
             // name sits above the vertical centre and the detail line below it.
             int width = Width - pad * 2 - boxSize - 4, top = Height / 2;
-            M.Text(g, Pool, Font, label, new Rectangle(pad, top - M.Px(this, 21), width, M.Px(this, 24)), TextFormatFlags.Default);
-            M.Text(g, detail, small, M.Soft, new Rectangle(pad, top + M.Px(this, 2), width, M.Px(this, 21)), TextFormatFlags.Default);
+            Theme.Text(g, Pool, Font, label, new Rectangle(pad, top - Theme.Px(this, 21), width, Theme.Px(this, 24)), TextFormatFlags.Default);
+            Theme.Text(g, detail, small, Theme.Soft, new Rectangle(pad, top + Theme.Px(this, 2), width, Theme.Px(this, 21)), TextFormatFlags.Default);
             // The check box is right-aligned inside the padding and centred vertically.
             Rectangle box = new Rectangle(Width - pad - boxSize, (Height - boxSize) / 2, boxSize, boxSize);
-            M.Round(g, box, M.Px(this, 4), Checked ? M.Mint : fill, Checked ? M.Mint : M.Line, 1.5F);
-            if (Checked) M.DrawIcon(g, Symbol.Check, box, M.OnMint);
+            Theme.Round(g, box, Theme.Px(this, 4), Checked ? Theme.Mint : fill, Checked ? Theme.Mint : Theme.Line, 1.5F);
+            if (Checked) Theme.DrawIcon(g, Symbol.Check, box, Theme.OnMint);
         }
     }
 }

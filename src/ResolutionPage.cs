@@ -47,9 +47,9 @@ namespace BELDERIA
 
         internal ResolutionPage(MainForm host):base(host,"Разрешение экрана","Выберите разрешение, которое BELDERIA будет включать при входе в Stalzone.")
         {
-            preview=new DisplayPreview();card=new SurfacePanel{BackColor=M.Surface};
+            preview=new DisplayPreview();card=new SurfacePanel{BackColor=Theme.Surface};
             section=MainForm.Label("Игровое разрешение",15F,true);caption=MainForm.Label("Готовый режим",10F,true,true);
-            presets=new ComboBox{DropDownStyle=ComboBoxStyle.DropDownList,DrawMode=DrawMode.OwnerDrawFixed,FlatStyle=FlatStyle.Flat,BackColor=M.Higher,ForeColor=M.Ink,Font=M.Font(11F),AccessibleName="Готовый режим",IntegralHeight=false,DropDownHeight=300};
+            presets=new ComboBox{DropDownStyle=ComboBoxStyle.DropDownList,DrawMode=DrawMode.OwnerDrawFixed,FlatStyle=FlatStyle.Flat,BackColor=Theme.Higher,ForeColor=Theme.Ink,Font=Theme.Font(11F),AccessibleName="Готовый режим",IntegralHeight=false,DropDownHeight=300};
             // Adds one item per preset in order, then a final custom item. Index
             // ResolutionPresets.Values.Length therefore always means a custom size.
             presets.DrawItem+=DrawPreset;foreach(var p in ResolutionPresets.Values){string ratio=p.Ratio=="-"?"":"   ·   "+p.Ratio;presets.Items.Add(p.Width+" × "+p.Height+ratio);}presets.Items.Add("Своё разрешение");
@@ -82,14 +82,14 @@ namespace BELDERIA
         /// Ten characters can still exceed int, and TryParse then reports the value as invalid.
         /// </summary>
         private static Panel Input(string name,out TextBox box)
-        {var frame=new SurfacePanel{BackColor=M.Surface,Fill=M.Higher,Radius=9};box=new TextBox{BorderStyle=BorderStyle.None,BackColor=M.Higher,ForeColor=M.Ink,Font=M.Font(12F),AccessibleName=name,MaxLength=10};frame.Controls.Add(box);return frame;}
+        {var frame=new SurfacePanel{BackColor=Theme.Surface,Fill=Theme.Higher,Radius=9};box=new TextBox{BorderStyle=BorderStyle.None,BackColor=Theme.Higher,ForeColor=Theme.Ink,Font=Theme.Font(12F),AccessibleName=name,MaxLength=10};frame.Controls.Add(box);return frame;}
         // The owner-drawn list needs explicit, theme-aware item painting.
         private void DrawPreset(object sender,DrawItemEventArgs e)
         {
             // The highlight is drawn only for selected entries in the open list, not in the closed
             // edit area.
-            using(var back=new System.Drawing.SolidBrush((e.State&DrawItemState.Selected)!=0&&(e.State&DrawItemState.ComboBoxEdit)==0?M.Selected:M.Higher))e.Graphics.FillRectangle(back,e.Bounds);
-            if(e.Index>=0){var r=System.Drawing.Rectangle.Inflate(e.Bounds,-6,0);M.Text(e.Graphics,(string)presets.Items[e.Index],presets.Font,M.Ink,r,TextFormatFlags.Default);}e.DrawFocusRectangle();
+            using(var back=new System.Drawing.SolidBrush((e.State&DrawItemState.Selected)!=0&&(e.State&DrawItemState.ComboBoxEdit)==0?Theme.Selected:Theme.Higher))e.Graphics.FillRectangle(back,e.Bounds);
+            if(e.Index>=0){var r=System.Drawing.Rectangle.Inflate(e.Bounds,-6,0);Theme.Text(e.Graphics,(string)presets.Items[e.Index],presets.Font,Theme.Ink,r,TextFormatFlags.Default);}e.DrawFocusRectangle();
         }
         private void ChoosePreset()
         {
@@ -125,7 +125,7 @@ namespace BELDERIA
             save.Text=needsUpgrade?"Обновить":installed?"Сохранить":"Включить";save.Enabled=stateKnown&&!busy&&valid&&changed;disable.Enabled=installed&&!busy;card.Enabled=!busy;
             // The feedback text uses the first that applies: the notice, then the minimum-size
             // warning, then the switcher state.
-            Feedback.Text=notice??(!valid?"Минимальное разрешение — 320 × 200.":(installed?"Автопереключение включено  ·  "+saved.Replace("x"," × "):"Автопереключение выключено"));Feedback.ForeColor=!valid?M.Warn:M.Soft;
+            Feedback.Text=notice??(!valid?"Минимальное разрешение — 320 × 200.":(installed?"Автопереключение включено  ·  "+saved.Replace("x"," × "):"Автопереключение выключено"));Feedback.ForeColor=!valid?Theme.Warn:Theme.Soft;
             // A ratio exists only for a preset; a custom size passes "-".
             string ratio=presets.SelectedIndex>=0&&presets.SelectedIndex<ResolutionPresets.Values.Length?ResolutionPresets.Values[presets.SelectedIndex].Ratio:"-";
             // Invalid input sends a 0 × 0 size to the preview.
@@ -163,17 +163,17 @@ namespace BELDERIA
             LayoutHeading(width);
             // The body is laid out at fixed coordinates with a 28-pixel side margin, and the
             // returned 518 is its height.
-            int available=width-56;M.Place(preview,28,105,available,128);M.Place(card,28,251,available,245);
-            M.Place(section,20,15,available-40,35);M.Place(caption,21,64,available-42,23);M.Place(presets,20,93,available-40,32);presets.ItemHeight=M.Px(this,30);
+            int available=width-56;Theme.Place(preview,28,105,available,128);Theme.Place(card,28,251,available,245);
+            Theme.Place(section,20,15,available-40,35);Theme.Place(caption,21,64,available-42,23);Theme.Place(presets,20,93,available-40,32);presets.ItemHeight=Theme.Px(this,30);
             // Two equal columns with a gap hold the width and height fields.
-            int half=(available-55)/2;M.Place(widthLabel,21,151,half,24);M.Place(heightLabel,36+half,151,half,24);
-            M.Place(widthField,20,180,half,43);M.Place(heightField,35+half,180,half,43);M.Place(widthBox,12,10,half-24,25);M.Place(heightBox,12,10,half-24,25);
+            int half=(available-55)/2;Theme.Place(widthLabel,21,151,half,24);Theme.Place(heightLabel,36+half,151,half,24);
+            Theme.Place(widthField,20,180,half,43);Theme.Place(heightField,35+half,180,half,43);Theme.Place(widthBox,12,10,half-24,25);Theme.Place(heightBox,12,10,half-24,25);
             return 518;
         }
         /// <summary>
         /// Below 690 the feedback text takes a full row, and the three buttons move below it.
         /// </summary>
-        internal override void ArrangeActions(int width){bool compact=width<690;M.Place(Feedback,28,compact?1:6,compact?width-56:width-501,compact?27:64);int top=compact?31:15,height=compact?39:46;M.Place(testMode,width-463,top,168,height);M.Place(disable,width-290,top,127,height);M.Place(save,width-153,top,125,height);}
+        internal override void ArrangeActions(int width){bool compact=width<690;Theme.Place(Feedback,28,compact?1:6,compact?width-56:width-501,compact?27:64);int top=compact?31:15,height=compact?39:46;Theme.Place(testMode,width-463,top,168,height);Theme.Place(disable,width-290,top,127,height);Theme.Place(save,width-153,top,125,height);}
         private void SetupTest()
         {
             Actions.Controls.Add(testMode);

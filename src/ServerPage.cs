@@ -20,7 +20,7 @@ namespace BELDERIA
   readonly List<PoolTile> tiles = new List<PoolTile>();
   readonly ActionButton profiles, apply;
   readonly ContextMenuStrip menu = new ContextMenuStrip {
-   Renderer = new ProfileRenderer(), ForeColor = M.Ink, Font = M.Font(10)
+   Renderer = new ProfileRenderer(), ForeColor = Theme.Ink, Font = Theme.Font(10)
   };
   readonly ToolStripMenuItem saveItem = new ToolStripMenuItem("Сохранить отмеченные…");
 
@@ -144,9 +144,9 @@ namespace BELDERIA
    LayoutHeading(width);
    int inner = width - 56, gap = 12, columns = width < 700 ? 2 : 3;
    int tileWidth = (inner - gap * (columns - 1)) / columns, tileHeight = 78;
-   M.Place(summary, 28, 105, inner, 92);
+   Theme.Place(summary, 28, 105, inner, 92);
    for (int i = 0; i < tiles.Count; i++)
-    M.Place(tiles[i], 28 + i % columns * (tileWidth + gap), 215 + i / columns * (tileHeight + gap),
+    Theme.Place(tiles[i], 28 + i % columns * (tileWidth + gap), 215 + i / columns * (tileHeight + gap),
      tileWidth, tileHeight);
    int rows = (tiles.Count + columns - 1) / columns;
    return 215 + rows * (tileHeight + gap) + 10;
@@ -154,9 +154,9 @@ namespace BELDERIA
 
   internal override void ArrangeActions(int width)
   {
-   M.Place(Feedback, 28, 8, width - 360, 60);
-   M.Place(profiles, width - 318, 16, 137, 44);
-   M.Place(apply, width - 167, 16, 139, 44);
+   Theme.Place(Feedback, 28, 8, width - 360, 60);
+   Theme.Place(profiles, width - 318, 16, 137, 44);
+   Theme.Place(apply, width - 167, 16, 139, 44);
   }
 
   protected override void Dispose(bool disposing)

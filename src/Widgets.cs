@@ -1,9 +1,9 @@
 /*
- * Shared layout and drawing helpers plus two owner-drawn controls for the dark theme. M holds the
- * palette and a font family with fallbacks. It also converts 96-DPI units to device pixels through
- * the owning MainForm's ScaleFactor, and provides primitives for rounded shapes, text, colour
- * blending and line icons. ActionButton and SurfacePanel paint themselves with these primitives
- * over their parent's colour.
+ * Shared layout and drawing helpers plus two owner-drawn controls for the dark theme. Theme holds
+ * the palette and a font family with fallbacks. It also converts 96-DPI units to device pixels
+ * through the owning MainForm's ScaleFactor, and provides primitives for rounded shapes, text,
+ * colour blending and line icons. ActionButton and SurfacePanel paint themselves with these
+ * primitives over their parent's colour.
  */
 using System;
 using System.Drawing;
@@ -12,7 +12,7 @@ using System.Windows.Forms;
 
 namespace BELDERIA
 {
- internal static class M
+ internal static class Theme
  {
   internal static readonly Color Canvas = Color.FromArgb(17, 23, 21);
   internal static readonly Color Bar = Color.FromArgb(22, 30, 27);
@@ -153,7 +153,7 @@ namespace BELDERIA
    Text = text;
    Kind = kind;
    Glyph = glyph;
-   Font = M.Font(10, true);
+   Font = Theme.Font(10, true);
    FlatStyle = FlatStyle.Flat;
    FlatAppearance.BorderSize = 0;
    Cursor = Cursors.Hand;
@@ -170,40 +170,40 @@ namespace BELDERIA
   {
    Graphics g = e.Graphics;
    g.SmoothingMode = SmoothingMode.AntiAlias;
-   Color host = Parent == null ? M.Canvas : Parent.BackColor;
+   Color host = Parent == null ? Theme.Canvas : Parent.BackColor;
    g.Clear(host);
    // Filled uses the accent fill, an active tab the selected colour, Tonal a raised colour, and
    // the rest the parent colour, so they look flat.
-   Color fill = Kind == ButtonStyle.Filled ? M.Mint
-    : Active ? M.Selected : Kind == ButtonStyle.Tonal ? M.Higher : host;
-   Color ink = Kind == ButtonStyle.Filled ? M.OnMint
-    : Active || Kind == ButtonStyle.Plain ? M.Mint : M.Ink;
+   Color fill = Kind == ButtonStyle.Filled ? Theme.Mint
+    : Active ? Theme.Selected : Kind == ButtonStyle.Tonal ? Theme.Higher : host;
+   Color ink = Kind == ButtonStyle.Filled ? Theme.OnMint
+    : Active || Kind == ButtonStyle.Plain ? Theme.Mint : Theme.Ink;
    // Disabled uses faint tints of the parent colour. Otherwise hover moves the fill 9% toward the
    // ink and pressing moves it 16%.
-   if (!Enabled) { fill = M.Tint(host, M.Soft, .1); ink = M.Tint(host, M.Soft, .6); }
-   else if (hot || pressed) fill = M.Tint(fill, ink, pressed ? .16 : .09);
-   Color? border = Kind == ButtonStyle.Outline ? (Color?)M.Line : null;
-   if (Focused && ShowFocusCues) border = Kind == ButtonStyle.Filled ? M.OnMint : M.Mint;
+   if (!Enabled) { fill = Theme.Tint(host, Theme.Soft, .1); ink = Theme.Tint(host, Theme.Soft, .6); }
+   else if (hot || pressed) fill = Theme.Tint(fill, ink, pressed ? .16 : .09);
+   Color? border = Kind == ButtonStyle.Outline ? (Color?)Theme.Line : null;
+   if (Focused && ShowFocusCues) border = Kind == ButtonStyle.Filled ? Theme.OnMint : Theme.Mint;
    var bounds = new RectangleF(1, 1, Width - 2, Height - 2);
-   M.Round(g, bounds, Height / 2f, fill, border, Focused && ShowFocusCues ? 2 : 1);
+   Theme.Round(g, bounds, Height / 2f, fill, border, Focused && ShowFocusCues ? 2 : 1);
    if (Glyph == Symbol.None) {
-    M.Text(g, Text, Font, ink, ClientRectangle, TextFormatFlags.HorizontalCenter);
+    Theme.Text(g, Text, Font, ink, ClientRectangle, TextFormatFlags.HorizontalCenter);
     return;
    }
-   int icon = M.Px(this, 18), gap = M.Px(this, 8);
+   int icon = Theme.Px(this, 18), gap = Theme.Px(this, 8);
    int textWidth = TextRenderer.MeasureText(g, Text, Font, Size.Empty,
     TextFormatFlags.NoPadding).Width;
    // Icon, gap and text are centred as one group. At scale 1, width 120 and text width 60 give
    // left (120 - 18 - 8 - 60) / 2 = 17.
    int left = Math.Max(2, (Width - icon - gap - textWidth) / 2);
-   M.DrawIcon(g, Glyph, new RectangleF(left, (Height - icon) / 2, icon, icon), ink);
-   M.Text(g, Text, Font, ink, new Rectangle(left + icon + gap, 0, Width - left - icon - gap, Height));
+   Theme.DrawIcon(g, Glyph, new RectangleF(left, (Height - icon) / 2, icon, icon), ink);
+   Theme.Text(g, Text, Font, ink, new Rectangle(left + icon + gap, 0, Width - left - icon - gap, Height));
   }
  }
 
  internal sealed class SurfacePanel : Panel
  {
-  internal Color Fill = M.Surface;
+  internal Color Fill = Theme.Surface;
   internal int Radius = 16;
 
   internal SurfacePanel()
@@ -218,9 +218,9 @@ namespace BELDERIA
   /// </summary>
   protected override void OnPaintBackground(PaintEventArgs e)
   {
-   e.Graphics.Clear(Parent == null ? M.Canvas : Parent.BackColor);
+   e.Graphics.Clear(Parent == null ? Theme.Canvas : Parent.BackColor);
    e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
-   M.Round(e.Graphics, new RectangleF(0, 0, Width, Height), M.Px(this, Radius), Fill);
+   Theme.Round(e.Graphics, new RectangleF(0, 0, Width, Height), Theme.Px(this, Radius), Fill);
   }
  }
 }
