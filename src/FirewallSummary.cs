@@ -56,26 +56,26 @@ namespace BELDERIA
             graphics.Clear(Theme.Canvas);
             graphics.SmoothingMode = SmoothingMode.AntiAlias;
             Color mint = Color.FromArgb(32, 54, 44);
-            Theme.Round(graphics, ClientRectangle, F(20), mint, null, 1);
-            Theme.Round(graphics, new RectangleF(F(20), (Height - F(50)) / 2, F(50), F(50)), F(16), Theme.Selected, null, 1);
-            Theme.DrawIcon(graphics, Symbol.Shield, new RectangleF(F(32), (Height - F(26)) / 2, F(26), F(26)), Theme.Mint);
-            int left = F(85);
+            Theme.Round(graphics, ClientRectangle, Px(20), mint, null, 1);
+            Theme.Round(graphics, new RectangleF(Px(20), (Height - Px(50)) / 2, Px(50), Px(50)), Px(16), Theme.Selected, null, 1);
+            Theme.DrawIcon(graphics, Symbol.Shield, new RectangleF(Px(32), (Height - Px(26)) / 2, Px(26), Px(26)), Theme.Mint);
+            int left = Px(85);
             // Below the threshold the card uses three stacked text rows and draws no bar, so width
             // only matters in the wide layout.
-            int width = Width < F(580) ? F(138) : F(180);
-            if (Width < F(580))
+            int width = Width < Px(580) ? Px(138) : Px(180);
+            if (Width < Px(580))
             {
-                Theme.Text(graphics, "Брандмауэр Windows", small, Theme.Soft, new Rectangle(left, F(9), Width - left - F(16), F(23)));
-                Theme.Text(graphics, headline, title, Theme.Ink, new Rectangle(left, F(31), Width - left - F(16), F(32)));
-                Theme.Text(graphics, this.count, small, Theme.Soft, new Rectangle(left, F(63), Width - left - F(16), F(23)));
+                Theme.Text(graphics, "Брандмауэр Windows", small, Theme.Soft, new Rectangle(left, Px(9), Width - left - Px(16), Px(23)));
+                Theme.Text(graphics, headline, title, Theme.Ink, new Rectangle(left, Px(31), Width - left - Px(16), Px(32)));
+                Theme.Text(graphics, count, small, Theme.Soft, new Rectangle(left, Px(63), Width - left - Px(16), Px(23)));
                 return;
             }
-            int textWidth = Width - left - width - F(30);
-            Theme.Text(graphics, "Брандмауэр Windows", small, Theme.Soft, new Rectangle(left, F(18), textWidth, F(23)));
-            Theme.Text(graphics, headline, title, Theme.Ink, new Rectangle(left, F(41), textWidth, F(33)));
-            int barLeft = Width - width - F(22);
+            int textWidth = Width - left - width - Px(30);
+            Theme.Text(graphics, "Брандмауэр Windows", small, Theme.Soft, new Rectangle(left, Px(18), textWidth, Px(23)));
+            Theme.Text(graphics, headline, title, Theme.Ink, new Rectangle(left, Px(41), textWidth, Px(33)));
+            int barLeft = Width - width - Px(22);
             int groups = ServerCatalog.Names.Length;
-            // Each group gets an equal slice of the bar width and is drawn F(3) narrower to leave
+            // Each group gets an equal slice of the bar width and is drawn Px(3) narrower to leave
             // a gap; a width of 180 over 6 groups gives 30 per slot.
             float bar = (float)width / groups;
             for (int i = 0; i < groups; i++)
@@ -83,9 +83,9 @@ namespace BELDERIA
                 // Blocked groups use the warning color, unblocked ones mint, and all of them use
                 // the line color while the state is unknown.
                 Color color = active == null ? Theme.Line : active.Contains(ServerCatalog.Names[i]) ? Theme.Warn : Theme.Mint;
-                Theme.Round(graphics, new RectangleF(barLeft + i * bar, F(32), bar - F(3), F(11)), F(3), color, null, 1);
+                Theme.Round(graphics, new RectangleF(barLeft + i * bar, Px(32), bar - Px(3), Px(11)), Px(3), color, null, 1);
             }
-            Theme.Text(graphics, this.count, small, Theme.Soft, new Rectangle(barLeft - F(8), F(47), width + F(8), F(23)), TextFormatFlags.Right);
+            Theme.Text(graphics, count, small, Theme.Soft, new Rectangle(barLeft - Px(8), Px(47), width + Px(8), Px(23)), TextFormatFlags.Right);
         }
 
         protected override void Dispose(bool disposing)
@@ -99,7 +99,7 @@ namespace BELDERIA
         /// Passes each layout length through Theme.Px with this control, so every coordinate in
         /// OnPaint goes through the same conversion.
         /// </summary>
-        int F(int n) { return Theme.Px(this, n); }
+        int Px(int n) { return Theme.Px(this, n); }
     }
 
     internal sealed class ProfileRenderer : ToolStripProfessionalRenderer
