@@ -6,7 +6,6 @@
  * control's width. ProfileNameForm is shown modally, and the caller reads ProfileName after it
  * closes with OK.
  */
-using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;

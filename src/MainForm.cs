@@ -6,10 +6,8 @@
  * scaled by ScaleFactor. Pages call LockNavigation around long writes.
  */
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
-using System.Drawing.Drawing2D;
 using System.IO;
 using System.Text;
 using System.Threading.Tasks;

@@ -3,7 +3,6 @@
  * whether a display mode exists, and upgrades, installs or removes the switcher. Replies are
  * strictly validated, and any unexpected reply throws InvalidDataException.
  */
-using System;
 using System.IO;
 
 namespace BELDERIA
