@@ -37,7 +37,7 @@ namespace BELDERIA
         /// second end request from being sent.
         /// </summary>
         private string testId;private bool ending;
-        private readonly ActionButton testMode=new ActionButton("Тест на 15 секунд",ButtonStyle.Tonal,Symbol.None);
+        private readonly ActionButton testMode=new ActionButton("Тест на 15 секунд",ButtonStyle.Tonal);
         /// <summary>
         /// The 180 ms tick only refreshes the countdown text. elapsed measures real time since the
         /// trial reported STARTED.
