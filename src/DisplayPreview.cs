@@ -37,24 +37,24 @@ namespace BELDERIA
             Graphics graphics = e.Graphics;
             graphics.Clear(Theme.Canvas);
             graphics.SmoothingMode = SmoothingMode.AntiAlias;
-            Theme.Round(graphics, ClientRectangle, F(20), Theme.Surface, null, 1);
+            Theme.Round(graphics, ClientRectangle, Px(20), Theme.Surface, null, 1);
             // The outline fits a 150 by 80 slot; an unknown size is drawn as 16:9 in the line color.
             bool known = width > 0 && height > 0;
             float aspect = known ? (float)width / height : 16f / 9;
-            float slotWidth = F(150), slotHeight = F(80);
+            float slotWidth = Px(150), slotHeight = Px(80);
             float screenWidth = Math.Min(slotWidth, slotHeight * aspect), screenHeight = screenWidth / aspect;
-            float x = F(24) + (slotWidth - screenWidth) / 2, y = F(16) + (slotHeight - screenHeight) / 2;
+            float x = Px(24) + (slotWidth - screenWidth) / 2, y = Px(16) + (slotHeight - screenHeight) / 2;
             Color stroke = known ? Theme.Mint : Theme.Line;
-            Theme.Round(graphics, new RectangleF(x, y, screenWidth, screenHeight), F(6), Theme.Higher, stroke, 2);
-            using (var pen = new Pen(stroke, F(2)) { StartCap = LineCap.Round, EndCap = LineCap.Round })
+            Theme.Round(graphics, new RectangleF(x, y, screenWidth, screenHeight), Px(6), Theme.Higher, stroke, 2);
+            using (var pen = new Pen(stroke, Px(2)) { StartCap = LineCap.Round, EndCap = LineCap.Round })
             {
-                graphics.DrawLine(pen, F(99), y + screenHeight, F(99), F(106));
-                graphics.DrawLine(pen, F(79), F(106), F(119), F(106));
+                graphics.DrawLine(pen, Px(99), y + screenHeight, Px(99), Px(106));
+                graphics.DrawLine(pen, Px(79), Px(106), Px(119), Px(106));
             }
-            int left = F(200), textWidth = Width - left - F(24);
-            Theme.Text(graphics, "Предпросмотр", small, Theme.Soft, new Rectangle(left, F(22), textWidth, F(23)));
-            if (known) Theme.Text(graphics, width + " × " + height, title, Theme.Ink, new Rectangle(left, F(45), textWidth, F(38)));
-            if (known && ratio != "-") Theme.Text(graphics, "Соотношение сторон " + ratio, small, Theme.Soft, new Rectangle(left, F(83), textWidth, F(23)));
+            int left = Px(200), textWidth = Width - left - Px(24);
+            Theme.Text(graphics, "Предпросмотр", small, Theme.Soft, new Rectangle(left, Px(22), textWidth, Px(23)));
+            if (known) Theme.Text(graphics, width + " × " + height, title, Theme.Ink, new Rectangle(left, Px(45), textWidth, Px(38)));
+            if (known && ratio != "-") Theme.Text(graphics, "Соотношение сторон " + ratio, small, Theme.Soft, new Rectangle(left, Px(83), textWidth, Px(23)));
         }
 
         protected override void Dispose(bool disposing)
@@ -63,6 +63,6 @@ namespace BELDERIA
             base.Dispose(disposing);
         }
 
-        int F(int n) { return Theme.Px(this, n); }
+        int Px(int n) { return Theme.Px(this, n); }
     }
 }
