@@ -234,7 +234,8 @@ static class Helper
             step(state);
             // Only a step that changed the state writes it, so a read never puts back a file that
             // was replaced meanwhile.
-            if (text() != before) File.WriteAllText(StatePath, text() + "\n");
+            string after = text();
+            if (after != before) File.WriteAllText(StatePath, after + "\n");
         }
         finally { handle.Dispose(); File.Delete(LockPath); }
     }
